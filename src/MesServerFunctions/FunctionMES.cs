@@ -953,6 +953,7 @@ namespace MesServerFunctions
                 if (MIS_BASE.hashtable_EngineGetOver_EngineTypeID == null) MIS_BASE.InitHashtable_MesServerCode();
                 if (MIS_BASE.hashtable_EngineGetOver_EngineID.ContainsKey(opName)) engineID = MIS_BASE.hashtable_EngineGetOver_EngineID[opName].ToString();
                 if (MIS_BASE.hashtable_OpNameRepair == null) MIS_BASE.InitHashtable_MesServerCode();
+                if (MIS_BASE.hashtable_OpNameRepair.ContainsKey(opName)) opNameRepair = MIS_BASE.hashtable_OpNameRepair[opName].ToString();
                 CustomeEvetnArgs customeEvetn = new CustomeEvetnArgs();
                 customeEvetn.OpName = opName;
                 customeEvetn.TagValue = web_tagValue;
