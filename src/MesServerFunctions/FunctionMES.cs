@@ -4,6 +4,7 @@ using MyLog4Net;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
@@ -22,7 +23,8 @@ namespace MesServerFunctions
         private object lockFunWork = null;
         public static int SubLineLoadPartCount = 2;//套件线上料完成个数
         public static int SubLineLoadPartCountMatch = 0;//套件线装配完成个数
-        private string _opName;
+        private readonly AsyncLocal<string> _testOpName = new AsyncLocal<string>();//电阻测试的工位，各测试线程各自一份
+        private string _opName { get { return _testOpName.Value; } set { _testOpName.Value = value; } }
 
         private object lockBarcode = new object();
         private object lockBarcodeEngineTypeGetOver = new object();
@@ -31,7 +33,8 @@ namespace MesServerFunctions
         private const int DEFAULT_TIMEOUT = 7000; // 默认超时时间，单位为毫秒
         private const int MAX_RETRY_COUNT = 10; // 最大重试次数
         private readonly object _lockObject = new object();
-        private volatile bool _isTestOk = false;
+        private readonly ConcurrentDictionary<string, bool> _testOkByOp = new ConcurrentDictionary<string, bool>();//各工位电阻测试是否完成
+        private bool _isTestOk { get { return _testOkByOp.TryGetValue(_opName, out bool ok) && ok; } set { _testOkByOp[_opName] = value; } }
         private const int RESULT_LENGTH = 113;
         #endregion
 

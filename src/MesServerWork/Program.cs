@@ -37,6 +37,7 @@ namespace MesServerWork
         private static void Serve(FunctionMES functionMES, TcpClient client)
         {
             NetworkStream stream = client.GetStream();
+            stream.WriteTimeout = 5000;//客户端不再读时发送超时，移除该客户端，不挡住其他客户端
             lock (SendMessageFun.Clients) SendMessageFun.Clients.Add(stream);
             using (client)
             using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))

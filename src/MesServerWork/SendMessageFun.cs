@@ -12,7 +12,7 @@ namespace MesServerWork
         public static List<Stream> Clients = new List<Stream>();//已连接的客户端
 
         /// <summary>
-        /// 发送一行到所有客户端，发送失败的客户端移除
+        /// 发送一行到所有客户端，发送失败的客户端移除并关闭
         /// </summary>
         /// <param name="taginfo"></param>
         public static void AsyncSendMessage(string taginfo)
@@ -29,6 +29,7 @@ namespace MesServerWork
                     catch
                     {
                         Clients.Remove(client);
+                        client.Close();//关闭连接，客户端重连后重新接收
                     }
                 }
             }

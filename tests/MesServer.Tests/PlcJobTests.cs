@@ -210,8 +210,10 @@ namespace MesServer.Tests
         public void ResistanceTest_WritesMeterReading()
         {
             Plc(64, true);
+            Plc(64, true, "OP20");//两个工位同时测试，结果各写各的工位
             Until(() => Tag(34) == "1", 20);
             Assert.Equal(new[] { "0.00125", "10", "125" }, new[] { Tag(202), Tag(203), Tag(204) });
+            Assert.Equal(new[] { "1", "0" }, new[] { Tag(34, "OP20"), Tag(202, "OP20") });
 
             Plc(64, false);
             Until(() => Tag(34) == "0");

@@ -3,6 +3,7 @@ using Microsoft.Data.Sqlite;
 using MisDataFunDll;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -16,7 +17,7 @@ namespace MesServer.Tests
         public void Start_CreatesTablesAndAnswersEveryClient()
         {
             new Thread(() => Program.Main(new string[0])) { IsBackground = true }.Start();
-            TcpClient sender = new TcpClient(), screen = new TcpClient();
+            using TcpClient sender = new TcpClient(), screen = new TcpClient();
             Until(() => { try { sender.Connect("127.0.0.1", 9000); return true; } catch (SocketException) { return false; } });
             screen.Connect("127.0.0.1", 9000);
             Until(() => { lock (SendMessageFun.Clients) return SendMessageFun.Clients.Count == 3; });
@@ -29,10 +30,16 @@ namespace MesServer.Tests
             byte[] lines = Encoding.UTF8.GetBytes("不完整的行\nWEB|checkWorkOver|OP10|1\n");
             sender.GetStream().Write(lines, 0, lines.Length);
             Assert.Equal("MES|checkWorkOverIsShow|OP10|0", new StreamReader(screen.GetStream()).ReadLine());
-            Assert.Equal("MES|checkWorkOverIsShow|OP10|0", new StreamReader(sender.GetStream()).ReadLine());
+            StreamReader answers = new StreamReader(sender.GetStream());
+            Assert.Equal("MES|checkWorkOverIsShow|OP10|0", answers.ReadLine());
             Assert.Equal("1", Tag(30));
-            sender.Close();
-            screen.Close();
+
+            // screen不再读：它的缓冲满后，sender仍收到全部回答
+            MesDb.Execute("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 100) INSERT INTO MIS_Material SELECT 'OP10', i, hex(zeroblob(5000)) FROM n");
+            lines = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("WEB|IniSingalToWeb|OP10|1\n", 30)));
+            sender.GetStream().Write(lines, 0, lines.Length);
+            sender.ReceiveTimeout = 20000;
+            for (int materialLists = 0; materialLists < 30;) if (answers.ReadLine().Contains("|MaterialList|")) materialLists++;
         }
     }
 }
